@@ -47,7 +47,7 @@ namespace renvofen.micaps3
             string modualDir = "error";
             // TryGetValue sets modualDir to null when the key is absent, so the "error" check
             // below does not catch a missing key; the path on the next line then starts with
-            // "\radar.ini" relative to the current drive root.
+            // the separator and "radar.ini", at the root of the current drive.
             GlobalRes.DeployModual.TryGetValue("RENVOFEN_MICAPS3_PUPRADAR", out modualDir);
             // This early return only fires when the dictionary itself holds the value "error" for
             // this key.
@@ -55,7 +55,7 @@ namespace renvofen.micaps3
             {
                 return;
             }
-            IniFile ini = new IniFile(modualDir + "\\radar.ini");
+            IniFile ini = new IniFile(modualDir + System.IO.Path.DirectorySeparatorChar + "radar.ini");
 
             // The font string comes from the ini file in the form the Font type converter accepts;
             // when the entry is missing, the empty default is handed to the converter.

@@ -230,7 +230,7 @@ namespace renvofen.micaps3
         {
             DateTime a = new DateTime(1, 1, 1, 0, 0, 0);
             string s = filename;
-            s = s.Substring(s.LastIndexOf('\\') + 1, s.Length - s.LastIndexOf('\\') - 1);
+            s = s.Substring(s.LastIndexOf(Path.DirectorySeparatorChar) + 1, s.Length - s.LastIndexOf(Path.DirectorySeparatorChar) - 1);
             basetime = DateTime.MinValue;
             fcstminutes = -1;
             if (s.Length == 12)
@@ -257,7 +257,7 @@ namespace renvofen.micaps3
         public override string getFilenameByTimeInterval(string fullPathFile, int prevOrNext, DateTime specialTime, out double realInterval)
         {
             string dir = fullPathFile;
-            dir = dir.Substring(0, dir.LastIndexOf('\\'));
+            dir = dir.Substring(0, dir.LastIndexOf(Path.DirectorySeparatorChar));
             string[] files = Directory.GetFiles(dir, "*.*");
             Array.Sort(files);
             DateTime dt0 = new DateTime(1, 1, 1, 0, 0, 0);
@@ -1980,7 +1980,7 @@ namespace renvofen.micaps3
             lon0 = (float)(lon0 * Math.PI / 180.0);
             lat0 = (float)(lat0 * Math.PI / 180.0);
             posx = (float)(posx / 6370.0);
-            posy = (float)(posy / 6370.0);
+            posy = (float)(-posy / 6370.0);
 
             float r = (float)System.Math.Sqrt(Math.Pow(posx, 2) + Math.Pow(posy, 2));
             float c = (float)System.Math.Atan(r);
@@ -2033,7 +2033,7 @@ namespace renvofen.micaps3
                     pupProperty.更新时间 = 1;
                 if (sumRefreashTime > pupProperty.更新时间 * 60 * 1000)
                 {
-                    string dir = cb_filename.Substring(0, this.cb_filename.LastIndexOf('\\'));
+                    string dir = cb_filename.Substring(0, this.cb_filename.LastIndexOf(Path.DirectorySeparatorChar));
                     string[] files = Directory.GetFiles(dir, "*.*");
                     Array.Sort(files);
                     dir = files[files.Length - 1];
