@@ -723,7 +723,7 @@ namespace renvofen.micaps3
                 return false;
             ushort nDivider = (ushort)(buff[nOffset] * 256 + buff[nOffset + 1]);
             nOffset += 2;
-            fileLen = (uint)(buff[nOffset] * 256 + buff[nOffset + 1] + (buff[nOffset + 2] * 256 + buff[nOffset + 3]) * 256 * 256);
+            fileLen = (uint)((buff[nOffset] * 256 + buff[nOffset + 1]) * 256 * 256 + buff[nOffset + 2] * 256 + buff[nOffset + 3]);
             nOffset += 4;
             if (fileLen > buff.Length - nOffset) return false;
             commbuff = new byte[fileLen];

@@ -52,6 +52,15 @@ namespace PUPRadar.Tests
             return view.GetPixel((int)Math.Round(x), (int)Math.Round(y));
         }
 
+        /// <summary>The view's pixel of a product position given in quarter km, placed as the layer places its marks.</summary>
+        public Point Mark(int x, int y)
+        {
+            PointF p = Layer.reverseProjRadar(x / 4.0f, y / 4.0f, ProductFile.Lon, ProductFile.Lat);
+            float mx = 0, my = 0;
+            Layer.map.MemTY(p.X, p.Y, ref mx, ref my);
+            return new Point((int)mx - (int)Layer.map.origin.X, (int)my - (int)Layer.map.origin.Y);
+        }
+
         public void Dispose()
         {
             Layer.beforeDispose();
