@@ -45,13 +45,10 @@ namespace renvofen.micaps3
             appVersion = "1.0";
 
             string modualDir = "error";
-            // TryGetValue sets modualDir to null when the key is absent, so the "error" check
-            // below does not catch a missing key; the path on the next line then starts with
-            // the separator and "radar.ini", at the root of the current drive.
+            // TryGetValue sets modualDir to null when the key is absent; the constructor then
+            // returns early, as it does when the dictionary holds the value "error" for this key.
             GlobalRes.DeployModual.TryGetValue("RENVOFEN_MICAPS3_PUPRADAR", out modualDir);
-            // This early return only fires when the dictionary itself holds the value "error" for
-            // this key.
-            if (modualDir == "error")
+            if (modualDir == null || modualDir == "error")
             {
                 return;
             }
@@ -66,9 +63,10 @@ namespace renvofen.micaps3
             // The monitor overlay always starts hidden, whatever the ini file says; only the
             // threshold is read from it.
             displayMonitor = false;
-            // The text must be a value the bool converter can parse, such as "True" or "False"; an
-            // empty or other string makes the converter throw, and the constructor fails.
-            autoRefreashFile = (bool)TypeDescriptor.GetConverter(typeof(bool)).ConvertFromString(ini.ReadString("报警", "自动更新", ""));
+            // The text must be a value the bool converter can parse, such as "True" or "False"; any
+            // other string makes the converter throw, and the constructor fails. A missing entry
+            // keeps the field default.
+            autoRefreashFile = (bool)TypeDescriptor.GetConverter(typeof(bool)).ConvertFromString(ini.ReadString("报警", "自动更新", autoRefreashFile.ToString()));
             // A missing interval entry gives 0, overriding the field default of 10; the unit of
             // this interval is not set here.
             autoRefreashFileTime = ini.ReadInt("报警", "更新间隔", 0);

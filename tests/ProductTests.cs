@@ -78,6 +78,17 @@ namespace PUPRadar.Tests
                 Assert.True(sheet.自动更新);
                 Assert.Equal(10, sheet.更新时间);
                 Assert.False(sheet.监视显示);
+
+                // A settings file without the auto-update entry keeps auto-update on.
+                File.WriteAllText(Path.Combine(host.Dir, "radar.ini"), "[报警]\n强度=30\n更新间隔=5\n");
+                GlobalRes.DeployModual[Host.ModuleKey] = host.Dir;
+                sheet = (C_RadarPUP_Property)new PUP().GetPropertyInstance();
+                Assert.Equal(new object[] { 30, true, 5 }, new object[] { sheet.监视数值, sheet.自动更新, sheet.更新时间 });
+
+                // With no module folder registered, the sheet keeps its defaults.
+                GlobalRes.DeployModual.Remove(Host.ModuleKey);
+                sheet = (C_RadarPUP_Property)new PUP().GetPropertyInstance();
+                Assert.Equal(new object[] { 40, true, 10 }, new object[] { sheet.监视数值, sheet.自动更新, sheet.更新时间 });
             }
         }
 
