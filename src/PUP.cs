@@ -222,7 +222,7 @@ namespace renvofen.micaps3
         {
             LayerZOrder o = new LayerZOrder();
             o.obj = this;
-            o.zOrder = 21;
+            o.zOrder = z_order;
             list.Add(o);
         }
 
@@ -276,8 +276,7 @@ namespace renvofen.micaps3
                 dt2 = this.getDateTimeFromFilename(files[i], out dt3, out fcst);
                 if (dt2 == dt0)
                 {
-                    realInterval = range;
-                    return filename;
+                    continue;
                 }
                 t2 = dt2 - specialTime;
                 range2 = t2.TotalMinutes;
@@ -289,11 +288,12 @@ namespace renvofen.micaps3
                 {
                     range = range2;
                     k = i;
+                    filename = files[k];
                 }
 
             }
             realInterval = range;
-            return files[k];
+            return filename;
         }
 
         public override void Draw(GLGraphics g)
@@ -385,10 +385,11 @@ namespace renvofen.micaps3
             projID = map.projType;
             cb_filename = filename;
             cb_fileType = 13;
+            FileStream fs = null;
 
             try
             {
-                FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
+                fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 BinaryReader br = new BinaryReader((Stream)fs);
                 m_PupHead.nDataLevel = new short[16];
 
@@ -458,6 +459,7 @@ namespace renvofen.micaps3
             }
             catch (Exception)
             {
+                if (fs != null) fs.Close();
                 return "error";
             }
         }
@@ -1363,10 +1365,10 @@ namespace renvofen.micaps3
             ushort faaz = 999;
             if (faz < 0.0F && faz > 360.0F) return faaz;
 
-            for (rI = 0; rI < arefsize - 1; rI++)
+            for (rI = 0; rI < arefsize; rI++)
             {
                 float fbaz1 = azarray[rI];
-                float fbaz2 = azarray[rI + 1];
+                float fbaz2 = azarray[(rI + 1) % arefsize];
                 if (fbaz1 < fbaz2)
                 {
                     if (fbaz1 <= faz && fbaz2 >= faz)
@@ -1374,7 +1376,7 @@ namespace renvofen.micaps3
                         if (System.Math.Abs(faz - fbaz1) < System.Math.Abs(faz - fbaz2))
                             return rI;
                         else
-                            return (ushort)(rI + 1);
+                            return (ushort)((rI + 1) % arefsize);
                     }
                 }
                 else
@@ -1385,7 +1387,7 @@ namespace renvofen.micaps3
                         if (System.Math.Abs(faz - fbaz1) < System.Math.Abs(faz - fbaz2))
                             return rI;
                         else
-                            return (ushort)(rI + 1);
+                            return (ushort)((rI + 1) % arefsize);
                     }
                     if (faz < fbaz1 && faz < fbaz2 - 360)
                     {
@@ -1393,7 +1395,7 @@ namespace renvofen.micaps3
                         if (System.Math.Abs(faz - fbaz1) < System.Math.Abs(faz - fbaz2))
                             return rI;
                         else
-                            return (ushort)(rI + 1);
+                            return (ushort)((rI + 1) % arefsize);
                     }
                 }
             }
@@ -1546,7 +1548,8 @@ namespace renvofen.micaps3
             k = 0;
             int count = 0;
             nPoint = new int[200];
-            PT = new stPt[400, 40];
+            // Each image column gives at most one point along an outline's upper edge and one along its lower edge.
+            PT = new stPt[2 * width, nPoint.Length];
             for (i = 0; i < width; i++)
             {
                 bool flag = true;
@@ -1892,7 +1895,7 @@ namespace renvofen.micaps3
             head.nScanDate = ChangeWord((ushort)br.ReadInt16());
             head.nScanTime = ((int)ChangeDWord((uint)br.ReadInt32()));
             head.nGenDate = ChangeWord((ushort)br.ReadInt16());
-            head.nGenTime = ((int)ChangeWord((ushort)br.ReadInt32()));
+            head.nGenTime = ((int)ChangeDWord((uint)br.ReadInt32()));
             head.nProdef1 = (short)ChangeWord((ushort)br.ReadInt16());
             head.nProdef2 = (short)ChangeWord((ushort)br.ReadInt16());
             head.nEleNumber = ChangeWord((ushort)br.ReadInt16());

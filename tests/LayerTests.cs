@@ -35,7 +35,7 @@ namespace PUPRadar.Tests
                 Assert.Equal(60, interval);
 
                 File.WriteAllText(Path.Combine(host.Dir, "readme"), "");
-                Assert.Equal("--", host.Layer.getFilenameByTimeInterval(nearest, 0, DateTime.Now, out interval));
+                Assert.Equal(nearest, host.Layer.getFilenameByTimeInterval(nearest, 0, new DateTime(2026, 12, 13, 7, 0, 0), out interval));
             }
         }
 

@@ -47,6 +47,15 @@ namespace PUPRadar.Tests
                 Assert.True(Count(host.View, Color.Yellow) > 20, "yellow outline");
                 host.Layer.monitorTimer_tick(null, EventArgs.Empty);
                 Assert.True(Count(host.View, Color.Red) > 20, "red outline");
+
+                // Strong echo in every column of the image, and more than forty echo areas side by side
+                // (4 km wide, 10 km apart, 20 to 30 km north of the site).
+                Assert.Equal("success", host.Layer.ReadFile(ProductFile.Write(host.Dir, "26121301.000", 20, ProductFile.Radial(230, (az, bin) => 12))));
+                Assert.Equal("success", host.Layer.ReadFile(ProductFile.Write(host.Dir, "26121302.000", 19, ProductFile.Radial(230, (az, bin) =>
+                {
+                    double r = bin + 0.5, a = (az + 0.5) * Math.PI / 180, x = r * Math.Sin(a) + 225, y = r * Math.Cos(a);
+                    return y >= 20 && y < 30 && x >= 0 && x % 10 < 4 ? 12 : 0;
+                }))));
             }
         }
 

@@ -21,7 +21,7 @@ namespace PUPRadar.Tests
             {
                 int[] levels = Enumerable.Range(0, 16).Select(i => i * 5).ToArray();
                 string file = ProductFile.Write(host.Dir, "z19", 19,
-                    ProductFile.Radial(230, (az, bin) => az < 10 && bin >= 100 && bin < 130 ? 12 : 0), levels, 55);
+                    ProductFile.Radial(230, (az, bin) => (az < 10 || az == 359) && bin >= 100 && bin < 130 ? 12 : 0), levels, 55);
 
                 Assert.Equal("success", host.Layer.ReadFile(file));
                 C_RadarPUP_Property sheet = (C_RadarPUP_Property)host.Layer.GetPropertyInstance();
@@ -39,6 +39,7 @@ namespace PUPRadar.Tests
 
                 Bitmap view = host.Render();
                 Assert.True(Near(Echo, host.At(view, 115 * 0.087, 115 * 0.996)), "echo at 5 degrees, 115 km");
+                Assert.True(Near(Echo, host.At(view, -2.5, 125)), "echo between the last radial and the first");
                 Assert.True(Near(Color.White, host.At(view, 115 * 0.087, -115 * 0.996)), "nothing at 175 degrees");
                 Assert.True(Near(Color.White, host.At(view, 115, 0)), "nothing to the east");
             }
