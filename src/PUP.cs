@@ -228,7 +228,7 @@ namespace renvofen.micaps3
 
         public override DateTime getDateTimeFromFilename(string filename, out DateTime basetime, out int fcstminutes)
         {
-            DateTime a = new DateTime(1, 1, 1, 0, 0, 0);
+            DateTime a = DateTime.MinValue;
             string s = filename;
             s = s.Substring(s.LastIndexOf(Path.DirectorySeparatorChar) + 1, s.Length - s.LastIndexOf(Path.DirectorySeparatorChar) - 1);
             basetime = DateTime.MinValue;
@@ -260,7 +260,7 @@ namespace renvofen.micaps3
             dir = dir.Substring(0, dir.LastIndexOf(Path.DirectorySeparatorChar));
             string[] files = Directory.GetFiles(dir, "*.*");
             Array.Sort(files);
-            DateTime dt0 = new DateTime(1, 1, 1, 0, 0, 0);
+            DateTime dt0 = DateTime.MinValue;
             DateTime dt2;
             DateTime dt3;
             string filename = "--";
@@ -364,7 +364,7 @@ namespace renvofen.micaps3
             g.DrawImage(bitmapGL, (int)x, (int)y, (int)width, (int)height, 1f);
 
             #region 动态播放数据
-            if (pupProperty.产品号 == 19.ToString() || pupProperty.产品号 == 20.ToString() || pupProperty.产品号 == 37.ToString())
+            if (pupProperty.产品号 == "19" || pupProperty.产品号 == "20" || pupProperty.产品号 == "37")
             {
                 if (pupProperty.监视显示)
                 {
@@ -668,19 +668,19 @@ namespace renvofen.micaps3
         {
             switch (m_OutHead.nFlag)
             {
-                case 1:
+                case RADIAL:
                     {
                         return ReadRadialData(ref buff);
                     }
-                case 0:
+                case RASTER:
                     {
                         return ReadRasterData(ref buff);
                     }
-                case 2:
+                case STI:
                     {
                         return GetStiBuff(ref buff);
                     }
-                case 3:
+                case HIINDEX:
                     {
                         return GetHiBuff(ref buff);
                     }
@@ -1556,7 +1556,7 @@ namespace renvofen.micaps3
                 for (j = 0; j < height; j++)
                 {
                     ss = GetRadialData(i, j, lon, lat, range);
-                    if (pupProperty.产品号 == 19.ToString() || pupProperty.产品号 == 20.ToString())
+                    if (pupProperty.产品号 == "19" || pupProperty.产品号 == "20")
                     {
                         if (ss >= Intensity)
                         {
@@ -1636,7 +1636,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 1;
+                        outhead.nFlag = RADIAL;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
@@ -1644,7 +1644,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 460;
                         outhead.fRes = 2.0F;
-                        outhead.nFlag = 1;
+                        outhead.nFlag = RADIAL;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
@@ -1652,7 +1652,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 460;
                         outhead.fRes = 4.0F;
-                        outhead.nFlag = 1;
+                        outhead.nFlag = RADIAL;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
@@ -1660,7 +1660,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 1;
+                        outhead.nFlag = RADIAL;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 * 0.514f + " " + m_PupHead.nProdef5 * 0.514f + "米/秒";
                         break;
                     }
@@ -1668,7 +1668,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 1;
+                        outhead.nFlag = RADIAL;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "米/秒 ";
                         break;
                     }
@@ -1676,7 +1676,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 0;
+                        outhead.nFlag = RASTER;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
@@ -1684,7 +1684,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 460;
                         outhead.fRes = 4.0F;
-                        outhead.nFlag = 0;
+                        outhead.nFlag = RASTER;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
@@ -1692,7 +1692,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 4.0F;
-                        outhead.nFlag = 0;
+                        outhead.nFlag = RASTER;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 * 0.3048f + "公里";
                         break;
                     }
@@ -1700,7 +1700,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 1;
+                        outhead.nFlag = RADIAL;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 * 0.514f + " " + m_PupHead.nProdef5 * 0.514f + "米/秒";
                         break;
                     }
@@ -1708,7 +1708,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 4.0F;
-                        outhead.nFlag = 0;
+                        outhead.nFlag = RASTER;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "公斤/平方米 ";
                         break;
                     }
@@ -1716,7 +1716,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 460;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 2;
+                        outhead.nFlag = STI;
                         this.pupProperty.最大最小值 = "";
                         break;
                     }
@@ -1724,7 +1724,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 3;
+                        outhead.nFlag = HIINDEX;
                         this.pupProperty.最大最小值 = "";
                         break;
                     }
@@ -1732,7 +1732,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 4;
+                        outhead.nFlag = M_INFO;
                         this.pupProperty.最大最小值 = "";
                         break;
                     }
@@ -1740,7 +1740,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 5;
+                        outhead.nFlag = TVS;
                         this.pupProperty.最大最小值 = "";
                         break;
                     }
@@ -1750,7 +1750,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 2.0F;
-                        outhead.nFlag = 1;
+                        outhead.nFlag = RADIAL;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 * 2.54 + "毫米 ";
                         break;
                     }
@@ -1758,7 +1758,7 @@ namespace renvofen.micaps3
                     {
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
-                        outhead.nFlag = 1;
+                        outhead.nFlag = RADIAL;
                         this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
