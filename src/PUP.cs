@@ -191,14 +191,14 @@ namespace renvofen.micaps3
             byte pValue1, pValue2;
             pValue1 = (byte)(nValue / 256);
             pValue2 = (byte)(nValue % 256);
-            return (ushort)(pValue2 * 256 + (ushort)pValue1);
+            return (ushort)(pValue2 * 256 + pValue1);
         }
         private uint ChangeDWord(uint nValue)
         {
             ushort pValue1, pValue2;
             pValue1 = ChangeWord((ushort)(nValue / (256 * 256)));
             pValue2 = ChangeWord((ushort)(nValue % (256 * 256)));
-            return pValue2 * (256u * 256u) + (ushort)pValue1;
+            return pValue2 * (256u * 256u) + pValue1;
         }
         #endregion
         #region 实现基类方法
@@ -390,7 +390,7 @@ namespace renvofen.micaps3
             try
             {
                 fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
-                BinaryReader br = new BinaryReader((Stream)fs);
+                BinaryReader br = new BinaryReader(fs);
                 m_PupHead.nDataLevel = new short[16];
 
                 ReadFileHeader(ref br, ref m_PupHead);
@@ -409,7 +409,7 @@ namespace renvofen.micaps3
                 m_OutHead.nVcpNum = m_PupHead.nVcp;
                 m_OutHead.nProCode = m_PupHead.nProCode;
                 m_OutHead.nSiteCode = m_PupHead.nMsgSId;
-                m_OutHead.fEl = (float)(m_PupHead.nProdef3) / 10f;
+                m_OutHead.fEl = m_PupHead.nProdef3 / 10f;
 
                 ReadDataLevel(ref m_PupHead, ref m_DataLevel);
 
@@ -530,7 +530,7 @@ namespace renvofen.micaps3
                         nEndX = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2; wLength += 2;
                         nEndY = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2; wLength += 2;
 
-                        gp.DrawLine(aPen = new Pen(m_ClrTable[nColor]), (int)nStartX, (int)nStartY, (int)nEndX, (int)nEndY);
+                        gp.DrawLine(aPen = new Pen(m_ClrTable[nColor]), nStartX, nStartY, nEndX, nEndY);
 
                     }
                 }
@@ -638,11 +638,11 @@ namespace renvofen.micaps3
             drawStr = "VCP:" + m_PupHead.nVcp;
             gp.DrawString(drawStr, aFonthandl, aBrusthandl, 520, 160.0F);
 
-            fArrayX = (float)(m_PupHead.nProdef6) * 0.003048f;
+            fArrayX = m_PupHead.nProdef6 * 0.003048f;
             drawStr = "Alt:" + fArrayX;
             gp.DrawString(drawStr, aFonthandl, aBrusthandl, 520, 180.0F);
 
-            fArrayX = (float)m_PupHead.nProdef4 * 0.514f;
+            fArrayX = m_PupHead.nProdef4 * 0.514f;
             drawStr = "Max:" + m_PupHead.nProdef5 + "deg " + fArrayX + "米/秒";
             gp.DrawString(drawStr, aFonthandl, aBrusthandl, 520, 200.0F);
 
@@ -655,7 +655,7 @@ namespace renvofen.micaps3
                 aRect.X = 520; aRect.Y = 240 + i * 16; aRect.Height = 16; aRect.Width = 16;
                 gp.FillRectangle(aBrusthandl, aRect);
                 aBrusthandl = new SolidBrush(System.Drawing.Color.White);
-                gp.DrawString((i * 2).ToString(), aFonthandl, aBrusthandl, (float)(aRect.Right), (float)aRect.Top);
+                gp.DrawString((i * 2).ToString(), aFonthandl, aBrusthandl, aRect.Right, aRect.Top);
             }
             gp.Dispose();
             aPen.Dispose();
@@ -786,7 +786,7 @@ namespace renvofen.micaps3
                     nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nY = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
-                    PointF p = (PointF)GetmapPos(nY, nX);
+                    PointF p = GetmapPos(nY, nX);
                     PointF[] aPointf = new PointF[3];
                     aPointf[0].X = p.X - 6; aPointf[0].Y = p.Y;
                     aPointf[1].X = p.X; aPointf[1].Y = p.Y + 14;
@@ -806,7 +806,7 @@ namespace renvofen.micaps3
                     it += (ushort)(nLen - 4);
                     string drawStr = new string(str);
 
-                    PointF pp = (PointF)GetmapPos(nX, nY);
+                    PointF pp = GetmapPos(nX, nY);
                     g.DrawString(drawStr, aFonthandl, aBrusthandl.color, pp.X, pp.Y);
                 }
 
@@ -845,26 +845,26 @@ namespace renvofen.micaps3
 
                 if (nType == 3)
                 {
-                    nLen = (ushort)((ushort)(commbuff[it] * 256) + (ushort)commbuff[it + 1]); it += 2;
+                    nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nY = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nMax = (short)(commbuff[it] * 256 + commbuff[it + 1]);
                     it += 2;
-                    PointF p = (PointF)GetmapPos(nX, nY);
+                    PointF p = GetmapPos(nX, nY);
                     g.FillEllipse(bBrushhandl, p.X - nMax, p.Y - nMax, nMax * 2, nMax * 2);
                 }
                 else if (nType == 11)
                 {
                     nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     int iHisLineNum;
-                    iHisLineNum = (int)((double)(nLen) / 6);
+                    iHisLineNum = nLen / 6;
                     for (l = 0; l < iHisLineNum; l++)
                     {
                         nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                         nY = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                         nDist = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                         nDist = (short)(nDist / 4);
-                        PointF p = (PointF)GetmapPos(nX, nY);
+                        PointF p = GetmapPos(nX, nY);
                         g.DrawEllipse(aPen.Color, p.X - nDist, p.Y - nDist, nDist * 2, nDist * 2);
 
                     }
@@ -882,7 +882,7 @@ namespace renvofen.micaps3
                     it += (ushort)(nLen - 4);
                     string drawStr = new string(str);
 
-                    PointF p = (PointF)GetmapPos(nX, nY);
+                    PointF p = GetmapPos(nX, nY);
                     g.DrawString(drawStr, aFonthandl, aBrusthandl, p, 1f);
                 }
 
@@ -926,7 +926,7 @@ namespace renvofen.micaps3
                     nMesoMax = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     it += 2;
 
-                    PointF p = (PointF)GetmapPos(nX, nY);
+                    PointF p = GetmapPos(nX, nY);
                     PointF[] aPointf = new PointF[3];
                     aPointf[0].X = p.X - 8; aPointf[0].Y = p.Y;
                     aPointf[1].X = p.X - 16; aPointf[1].Y = p.Y + 14;
@@ -968,7 +968,7 @@ namespace renvofen.micaps3
                     }
                     it += (ushort)(nLen - 4);
                     string drawStr = new string(str);
-                    PointF p = (PointF)GetmapPos(nX, nY);
+                    PointF p = GetmapPos(nX, nY);
                     g.DrawString(drawStr, aFonthandl, aBrusthandl.color, p.X, p.Y);
                 }
             }
@@ -1003,7 +1003,7 @@ namespace renvofen.micaps3
 
                 if (nType == 2)
                 {
-                    nLen = (ushort)((ushort)(commbuff[it] * 256) + (ushort)commbuff[it + 1]); it += 2;
+                    nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
 
                     nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nY = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
@@ -1017,11 +1017,11 @@ namespace renvofen.micaps3
 
                     string drawStr = new string(str);
 
-                    PointF p = (PointF)GetmapPos(nX, nY);
+                    PointF p = GetmapPos(nX, nY);
                 }
                 else if (nType == 15)
                 {
-                    nLen = (ushort)((ushort)(commbuff[it] * 256) + (ushort)commbuff[it + 1]); it += 2;
+                    nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
 
                     nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nY = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
@@ -1035,7 +1035,7 @@ namespace renvofen.micaps3
 
                     string drawStr = new string(str);
 
-                    PointF p = (PointF)GetmapPos(nX, nY);
+                    PointF p = GetmapPos(nX, nY);
                     g.DrawEllipse(aPen.Color, p.X - 4, p.Y - 4, 8, 8);
 
                     PointF aPointst, aPointed;
@@ -1056,7 +1056,7 @@ namespace renvofen.micaps3
 
                     for (uint blockEnd = (uint)it + (uint)nLen; it < blockEnd; )
                     {
-                        nStiDataLen = (ushort)((ushort)(commbuff[it] * 256) + (ushort)commbuff[it + 1]); it += 2;
+                        nStiDataLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                         if (nStiDataLen == 2)
                         {
                             nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
@@ -1073,7 +1073,7 @@ namespace renvofen.micaps3
 
                             string drawStr = new string(str);
 
-                            PointF p = (PointF)GetmapPos(nX, nY);
+                            PointF p = GetmapPos(nX, nY);
                             PointF[] aPointf = new PointF[4];
                             aPointf[0].X = p.X - 4; aPointf[0].Y = p.Y;
                             aPointf[1].X = p.X; aPointf[1].Y = p.Y - 4;
@@ -1087,14 +1087,14 @@ namespace renvofen.micaps3
                         }
                         else if (nStiDataLen == 6)
                         {
-                            hy = (ushort)((ushort)(commbuff[it] * 256) + (ushort)commbuff[it + 1]); it += 2;
+                            hy = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                             nPosLen = (ushort)(hy / 4);
                             Point[] nPoints = new Point[nPosLen];
                             for (i = 0; i < nPosLen; i++)
                             {
-                                nPoints[i].X = (int)((short)(commbuff[it] * 256 + commbuff[it + 1]));
+                                nPoints[i].X = (short)(commbuff[it] * 256 + commbuff[it + 1]);
                                 it += 2;
-                                nPoints[i].Y = (int)((short)(commbuff[it] * 256 + commbuff[it + 1]));
+                                nPoints[i].Y = (short)(commbuff[it] * 256 + commbuff[it + 1]);
                                 it += 2;
                             }
                             for (i = 0; i < nPosLen - 1; i++)
@@ -1128,7 +1128,7 @@ namespace renvofen.micaps3
 
                             string drawStr = new string(str);
 
-                            PointF p = (PointF)GetmapPos(nX, nY);
+                            PointF p = GetmapPos(nX, nY);
                             g.DrawLine(aPen.Color, p.X - 4, p.Y, p.X + 4, p.Y, aPen.Width);
                             g.DrawLine(aPen.Color, p.X, p.Y - 4, p.X, p.Y + 4, aPen.Width);
                         }
@@ -1143,15 +1143,15 @@ namespace renvofen.micaps3
                             Point[] nPoints = new Point[nPosLen];
                             for (i = 0; i < nPosLen; i++)
                             {
-                                nPoints[i].X = (int)(short)(commbuff[it] * 256 + commbuff[it + 1]);
+                                nPoints[i].X = (short)(commbuff[it] * 256 + commbuff[it + 1]);
                                 it += 2;
-                                nPoints[i].Y = (int)(short)(commbuff[it] * 256 + commbuff[it + 1]);
+                                nPoints[i].Y = (short)(commbuff[it] * 256 + commbuff[it + 1]);
                                 it += 2;
                             }
                             for (i = 0; i < nPosLen - 1; i++)
                             {
-                                PointF pst = (PointF)GetmapPos(nPoints[i].X, nPoints[i].Y);
-                                PointF ped = (PointF)GetmapPos(nPoints[i + 1].X, nPoints[i + 1].Y);
+                                PointF pst = GetmapPos(nPoints[i].X, nPoints[i].Y);
+                                PointF ped = GetmapPos(nPoints[i + 1].X, nPoints[i + 1].Y);
                                 g.DrawLine(aPen.Color, pst.X, pst.Y, ped.X, ped.Y, aPen.Width);
                             }
                         }
@@ -1250,7 +1250,7 @@ namespace renvofen.micaps3
                         {
 
                             ee = buff[b + k];
-                            cc = (byte)((ee / 0x10));
+                            cc = (byte)(ee / 0x10);
                             ff256 = (byte)(ee % 0x10);
                             for (n = 0; n < cc; n++)
                             {
@@ -1468,8 +1468,8 @@ namespace renvofen.micaps3
 
                     map.RevMemTY(minX + i / fScale, minY + j / fScale, ref x, ref y);
                     slonlat = ProjRadar(x, y, lon, lat);
-                    posx = (short)((slonlat.X) + range);
-                    posy = (short)((range) + slonlat.Y);
+                    posx = (short)(slonlat.X + range);
+                    posy = (short)(range + slonlat.Y);
 
                     if (posx >= 0 && posx < range * 2 && posy >= 0 && posy < range * 2)
                     {
@@ -1884,8 +1884,8 @@ namespace renvofen.micaps3
             head.nMsgDId = ChangeWord((ushort)br.ReadInt16());
             head.nBlockNum = ChangeWord((ushort)br.ReadInt16());
             head.nBlockDiv = ChangeWord((ushort)br.ReadInt16());
-            head.nLatitude = ((int)ChangeDWord((uint)br.ReadInt32()));
-            head.nLongitude = ((int)ChangeDWord((uint)br.ReadInt32()));
+            head.nLatitude = (int)ChangeDWord((uint)br.ReadInt32());
+            head.nLongitude = (int)ChangeDWord((uint)br.ReadInt32());
             head.nHeight = (short)ChangeWord((ushort)br.ReadInt16());
             head.nProCode = (short)ChangeWord((ushort)br.ReadInt16());
              head.nOperMode= ChangeWord((ushort)br.ReadInt16());
@@ -1893,9 +1893,9 @@ namespace renvofen.micaps3
             head.nSeqNum = ChangeWord((ushort)br.ReadInt16());
             head.nVsNum = ChangeWord((ushort)br.ReadInt16());
             head.nScanDate = ChangeWord((ushort)br.ReadInt16());
-            head.nScanTime = ((int)ChangeDWord((uint)br.ReadInt32()));
+            head.nScanTime = (int)ChangeDWord((uint)br.ReadInt32());
             head.nGenDate = ChangeWord((ushort)br.ReadInt16());
-            head.nGenTime = ((int)ChangeDWord((uint)br.ReadInt32()));
+            head.nGenTime = (int)ChangeDWord((uint)br.ReadInt32());
             head.nProdef1 = (short)ChangeWord((ushort)br.ReadInt16());
             head.nProdef2 = (short)ChangeWord((ushort)br.ReadInt16());
             head.nEleNumber = ChangeWord((ushort)br.ReadInt16());
@@ -2067,16 +2067,16 @@ namespace renvofen.micaps3
             {
                 map.RevMemTY(minX + i / fScale, minY + j / fScale, ref lonScr, ref latScr);
                 PointF slonlat = ProjRadar(lonScr, latScr, lon, lat);
-                short posx = (short)(slonlat.X);
-                short posy = (short)(-(slonlat.Y));
+                short posx = (short)slonlat.X;
+                short posy = (short)(-slonlat.Y);
                 ushort temp_range = (ushort)(Math.Sqrt(posx * posx + posy * posy) + 0.5);
-                float fAzimuth = (float)((Math.Atan2(posx, posy)) * 180 / Math.PI);
+                float fAzimuth = (float)(Math.Atan2(posx, posy) * 180 / Math.PI);
                 if (fAzimuth < 0.0)
                     fAzimuth += 360.0F;
                 ushort iAzIndex = GetAzIndex(fAzimuth, ref azarray);
                 if (iAzIndex == 999 || temp_range >= range)
                     return 0;
-                return radialdata[iAzIndex, (ushort)(temp_range / (m_OutHead.fRes))];
+                return radialdata[iAzIndex, (ushort)(temp_range / m_OutHead.fRes)];
             }
             catch
             {
