@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using System.Drawing.Drawing2D;
-using System.Runtime.CompilerServices;
 using basic.OPENGL.Entities;
 using basic;
 
@@ -103,21 +102,8 @@ namespace renvofen.micaps3
 
         #region 字段
         protected static int z_order = 21;
-        private DataChangedBySelf dataChangedHandler;
         private C_RadarPUP_Property pupProperty = new C_RadarPUP_Property();
-        public event DataChangedBySelf DataChanged
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                dataChangedHandler += value;
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                dataChangedHandler -= value;
-            }
-        }
+        public event DataChangedBySelf DataChanged;
         public const int RASTER = 0;
         public const int RADIAL = 1;
         public const int STI = 2;
@@ -171,7 +157,7 @@ namespace renvofen.micaps3
             m_DataLevel = new string[16];
             monitorTimer.Enabled = false;
             monitorTimer.Interval = 500;
-            monitorTimer.Tick += new EventHandler(this.monitorTimer_tick);
+            monitorTimer.Tick += monitorTimer_tick;
             autoRefreashFile = pupProperty.自动更新;
             autoRefreashFileTime = pupProperty.更新时间;
             Intensity = (pupProperty.监视数值 + 10) / 5;
@@ -273,7 +259,7 @@ namespace renvofen.micaps3
 
             for (int i = 0; i < files.Length; i++)
             {
-                dt2 = this.getDateTimeFromFilename(files[i], out dt3, out fcst);
+                dt2 = getDateTimeFromFilename(files[i], out dt3, out fcst);
                 if (dt2 == dt0)
                 {
                     continue;
@@ -331,7 +317,7 @@ namespace renvofen.micaps3
                 if (GlobalRes.micapsLog != null) GlobalRes.micapsLog.WriteLine("LOG 99_雷达资料错误 Draw (commbuff)");
                 return;
             }
-            if (projID != map.projType) { this.ReadFile(cb_filename); }
+            if (projID != map.projType) { ReadFile(cb_filename); }
 
             float x, y, xx = 0, yy = 0;
             map.MemTY(m_OutHead.fSiteLon, m_OutHead.fSiteLan, ref xx, ref yy);
@@ -394,7 +380,7 @@ namespace renvofen.micaps3
                 m_PupHead.nDataLevel = new short[16];
 
                 ReadFileHeader(ref br, ref m_PupHead);
-                fs.Seek(0, System.IO.SeekOrigin.Begin);
+                fs.Seek(0, SeekOrigin.Begin);
                 Int32 wLength = (Int32)fs.Length;
                 byte[] buffData = new byte[wLength];
                 br.Read(buffData, 0, wLength);
@@ -567,8 +553,8 @@ namespace renvofen.micaps3
                     float[] y = new float[10];
                     for (i2 = 0; i2 < 10; i2++)
                     {
-                        x[i2] = (float)(nX + (20 - i2 * 2) * System.Math.Cos(Math.PI / 2 - (nCol / 180.0 * Math.PI)));
-                        y[i2] = (float)(nY - (20 - i2 * 2) * System.Math.Sin(Math.PI / 2 - (nCol / 180.0 * Math.PI)));
+                        x[i2] = (float)(nX + (20 - i2 * 2) * Math.Cos(Math.PI / 2 - (nCol / 180.0 * Math.PI)));
+                        y[i2] = (float)(nY - (20 - i2 * 2) * Math.Sin(Math.PI / 2 - (nCol / 180.0 * Math.PI)));
                     }
 
                     gp.DrawLine(aPen, nX, nY, x[0], y[0]);
@@ -576,10 +562,10 @@ namespace renvofen.micaps3
                     i2 = nValue / 20;
                     for (i = 0; i < i2; i++)
                     {
-                        fArrayX = (float)(nX + (20 - 0) * 1.28 * System.Math.Cos(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.8))));
-                        fArrayY = (float)(nY - (20 - 0) * 1.28 * System.Math.Sin(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.8))));
+                        fArrayX = (float)(nX + (20 - 0) * 1.28 * Math.Cos(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.8))));
+                        fArrayY = (float)(nY - (20 - 0) * 1.28 * Math.Sin(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.8))));
 
-                        System.Drawing.PointF[] aPointf = new PointF[3];
+                        PointF[] aPointf = new PointF[3];
                         aPointf[0].X = fArrayX; aPointf[0].Y = fArrayY;
                         aPointf[1].X = x[i]; aPointf[1].Y = y[i];
                         aPointf[2].X = x[i + 2]; aPointf[2].Y = y[i + 2];
@@ -591,16 +577,16 @@ namespace renvofen.micaps3
                     i1 = nValue % 20 / 4;
                     for (i = 0; i < i1; i++)
                     {
-                        fArrayX = (float)(nX + (20 - (i + 2 + i2) * 2) * 1.28 * System.Math.Cos(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.8))));
-                        fArrayY = (float)(nY - (20 - (i + 2 + i2) * 2) * 1.28 * System.Math.Sin(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.8))));
+                        fArrayX = (float)(nX + (20 - (i + 2 + i2) * 2) * 1.28 * Math.Cos(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.8))));
+                        fArrayY = (float)(nY - (20 - (i + 2 + i2) * 2) * 1.28 * Math.Sin(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.8))));
                         gp.DrawLine(aPen, x[i + i2 + 2], y[i + i2 + 2], fArrayX, fArrayY);
                     }
                     int i3;
                     i3 = nValue % 20 % 4 / 2;
                     for (i = 0; i < i3; i++)
                     {
-                        fArrayX = (float)(nX + (20 - (i + 2 + i2 + i1) * 2) * 1.13 * System.Math.Cos(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.4))));
-                        fArrayY = (float)(nY - (20 - (i + 2 + i2 + i1) * 2) * 1.13 * System.Math.Sin(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.4))));
+                        fArrayX = (float)(nX + (20 - (i + 2 + i2 + i1) * 2) * 1.13 * Math.Cos(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.4))));
+                        fArrayY = (float)(nY - (20 - (i + 2 + i2 + i1) * 2) * 1.13 * Math.Sin(Math.PI / 2 - (nCol / 180.0 * Math.PI + Math.Atan(0.4))));
                         gp.DrawLine(aPen, x[i + i2 + i1 + 2], y[i + i2 + i1 + 2], fArrayX, fArrayY);
                     }
                 }
@@ -648,13 +634,13 @@ namespace renvofen.micaps3
 
             drawStr = "单位：米/秒 RMS"; gp.DrawString(drawStr, aFonthandl, aBrusthandl, 520, 220.0F);
 
-            System.Drawing.Rectangle aRect = new Rectangle();
+            Rectangle aRect = new Rectangle();
             for (i = 0; i < 5; i++)
             {
                 aBrusthandl = new SolidBrush(m_ClrTable[i]);
                 aRect.X = 520; aRect.Y = 240 + i * 16; aRect.Height = 16; aRect.Width = 16;
                 gp.FillRectangle(aBrusthandl, aRect);
-                aBrusthandl = new SolidBrush(System.Drawing.Color.White);
+                aBrusthandl = new SolidBrush(Color.White);
                 gp.DrawString((i * 2).ToString(), aFonthandl, aBrusthandl, aRect.Right, aRect.Top);
             }
             gp.Dispose();
@@ -1373,7 +1359,7 @@ namespace renvofen.micaps3
                 {
                     if (fbaz1 <= faz && fbaz2 >= faz)
                     {
-                        if (System.Math.Abs(faz - fbaz1) < System.Math.Abs(faz - fbaz2))
+                        if (Math.Abs(faz - fbaz1) < Math.Abs(faz - fbaz2))
                             return rI;
                         else
                             return (ushort)((rI + 1) % arefsize);
@@ -1384,7 +1370,7 @@ namespace renvofen.micaps3
                     fbaz2 += 360.0F;
                     if (fbaz1 <= faz && fbaz2 >= faz)
                     {
-                        if (System.Math.Abs(faz - fbaz1) < System.Math.Abs(faz - fbaz2))
+                        if (Math.Abs(faz - fbaz1) < Math.Abs(faz - fbaz2))
                             return rI;
                         else
                             return (ushort)((rI + 1) % arefsize);
@@ -1392,7 +1378,7 @@ namespace renvofen.micaps3
                     if (faz < fbaz1 && faz < fbaz2 - 360)
                     {
                         faz += 360;
-                        if (System.Math.Abs(faz - fbaz1) < System.Math.Abs(faz - fbaz2))
+                        if (Math.Abs(faz - fbaz1) < Math.Abs(faz - fbaz2))
                             return rI;
                         else
                             return (ushort)((rI + 1) % arefsize);
@@ -1485,7 +1471,7 @@ namespace renvofen.micaps3
 
             bmpWidth = m_bmp.Width;
             bmpHeight = m_bmp.Height;
-            m_bmp.MakeTransparent(System.Drawing.Color.FromArgb(40, 40, 40));
+            m_bmp.MakeTransparent(Color.FromArgb(40, 40, 40));
 
         }
 
@@ -1499,14 +1485,14 @@ namespace renvofen.micaps3
             int width, height;
             int i, j;
             byte ss;
-            PointF p = this.reverseProjRadar(range, 0, lon, lat);
+            PointF p = reverseProjRadar(range, 0, lon, lat);
             x1 = p.X;
 
-            PointF pp = this.reverseProjRadar(-range, 0, lon, lat);
+            PointF pp = reverseProjRadar(-range, 0, lon, lat);
             x2 = pp.X;
-            PointF pd = this.reverseProjRadar(0, +range, lon, lat);
+            PointF pd = reverseProjRadar(0, +range, lon, lat);
             y1 = pd.Y;
-            y2 = this.reverseProjRadar(0, -range, lon, lat).Y;
+            y2 = reverseProjRadar(0, -range, lon, lat).Y;
 
             maxX = maxY = -1;
             minX = minY = 99999.9F;
@@ -1623,7 +1609,7 @@ namespace renvofen.micaps3
             }
             bmpWidth = m_bmp.Width;
             bmpHeight = m_bmp.Height;
-            m_bmp.MakeTransparent(System.Drawing.Color.FromArgb(40, 40, 40));
+            m_bmp.MakeTransparent(Color.FromArgb(40, 40, 40));
             m_bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
         }
 
@@ -1637,7 +1623,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = RADIAL;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
                 case 20:
@@ -1645,7 +1631,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 460;
                         outhead.fRes = 2.0F;
                         outhead.nFlag = RADIAL;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
                 case 21:
@@ -1653,7 +1639,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 460;
                         outhead.fRes = 4.0F;
                         outhead.nFlag = RADIAL;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
                 case 27:
@@ -1661,7 +1647,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = RADIAL;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 * 0.514f + " " + m_PupHead.nProdef5 * 0.514f + "米/秒";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 * 0.514f + " " + m_PupHead.nProdef5 * 0.514f + "米/秒";
                         break;
                     }
                 case 30:
@@ -1669,7 +1655,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = RADIAL;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "米/秒 ";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 + "米/秒 ";
                         break;
                     }
                 case 37:
@@ -1677,7 +1663,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = RASTER;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
                 case 38:
@@ -1685,7 +1671,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 460;
                         outhead.fRes = 4.0F;
                         outhead.nFlag = RASTER;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
                 case 41:
@@ -1693,7 +1679,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 4.0F;
                         outhead.nFlag = RASTER;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 * 0.3048f + "公里";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 * 0.3048f + "公里";
                         break;
                     }
                 case 56:
@@ -1701,7 +1687,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = RADIAL;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 * 0.514f + " " + m_PupHead.nProdef5 * 0.514f + "米/秒";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 * 0.514f + " " + m_PupHead.nProdef5 * 0.514f + "米/秒";
                         break;
                     }
                 case 57:
@@ -1709,7 +1695,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 4.0F;
                         outhead.nFlag = RASTER;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "公斤/平方米 ";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 + "公斤/平方米 ";
                         break;
                     }
                 case 58:
@@ -1717,7 +1703,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 460;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = STI;
-                        this.pupProperty.最大最小值 = "";
+                        pupProperty.最大最小值 = "";
                         break;
                     }
                 case 59:
@@ -1725,7 +1711,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = HIINDEX;
-                        this.pupProperty.最大最小值 = "";
+                        pupProperty.最大最小值 = "";
                         break;
                     }
                 case 60:
@@ -1733,7 +1719,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = M_INFO;
-                        this.pupProperty.最大最小值 = "";
+                        pupProperty.最大最小值 = "";
                         break;
                     }
                 case 61:
@@ -1741,7 +1727,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = TVS;
-                        this.pupProperty.最大最小值 = "";
+                        pupProperty.最大最小值 = "";
                         break;
                     }
                 case 78:
@@ -1751,7 +1737,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 2.0F;
                         outhead.nFlag = RADIAL;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 * 2.54 + "毫米 ";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 * 2.54 + "毫米 ";
                         break;
                     }
                 case 110:
@@ -1759,7 +1745,7 @@ namespace renvofen.micaps3
                         outhead.nRan = 230;
                         outhead.fRes = 1.0F;
                         outhead.nFlag = RADIAL;
-                        this.pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
+                        pupProperty.最大最小值 = m_PupHead.nProdef4 + "dBZ ";
                         break;
                     }
             }
@@ -1985,10 +1971,10 @@ namespace renvofen.micaps3
             posx = (float)(posx / 6370.0);
             posy = (float)(-posy / 6370.0);
 
-            float r = (float)System.Math.Sqrt(Math.Pow(posx, 2) + Math.Pow(posy, 2));
-            float c = (float)System.Math.Atan(r);
-            lon1 = lon0 + (float)System.Math.Atan(posx * System.Math.Sin(c) / (r * System.Math.Cos(lat0) * System.Math.Cos(c) - posy * System.Math.Sin(lat0) * System.Math.Sin(c)));
-            lat1 = (float)System.Math.Asin(System.Math.Cos(c) * System.Math.Sin(lat0) + posy * System.Math.Sin(c) * System.Math.Cos(lat0) / r);
+            float r = (float)Math.Sqrt(Math.Pow(posx, 2) + Math.Pow(posy, 2));
+            float c = (float)Math.Atan(r);
+            lon1 = lon0 + (float)Math.Atan(posx * Math.Sin(c) / (r * Math.Cos(lat0) * Math.Cos(c) - posy * Math.Sin(lat0) * Math.Sin(c)));
+            lat1 = (float)Math.Asin(Math.Cos(c) * Math.Sin(lat0) + posy * Math.Sin(c) * Math.Cos(lat0) / r);
             lat1 = (float)(lat1 * 180 / Math.PI);
             lon1 = (float)(lon1 * 180 / Math.PI);
             return new PointF(lon1, lat1);
@@ -2036,15 +2022,15 @@ namespace renvofen.micaps3
                     pupProperty.更新时间 = 1;
                 if (sumRefreashTime > pupProperty.更新时间 * 60 * 1000)
                 {
-                    string dir = cb_filename.Substring(0, this.cb_filename.LastIndexOf(Path.DirectorySeparatorChar));
+                    string dir = cb_filename.Substring(0, cb_filename.LastIndexOf(Path.DirectorySeparatorChar));
                     string[] files = Directory.GetFiles(dir, "*.*");
                     Array.Sort(files);
                     dir = files[files.Length - 1];
                     if (dir != cb_filename)
                     {
-                        this.ReadFile(dir);
+                        ReadFile(dir);
                         GlobalRes.currentGraphics.Refresh();
-                        if (dataChangedHandler == null)
+                        if (DataChanged == null)
                         {
                             if (!GlobalRes.noMessageBox)
                             {
@@ -2053,7 +2039,7 @@ namespace renvofen.micaps3
                         }
                         else
                         {
-                            dataChangedHandler("CHANGED_DATA_BY_MYSELF", "null");
+                            DataChanged("CHANGED_DATA_BY_MYSELF", "null");
                         }
                     }
                     sumRefreashTime = 0;
