@@ -138,7 +138,7 @@ namespace renvofen.micaps3
         #endregion
         #region 新增 20110407
         private byte[] commbuff;
-        private int k = 0;
+        private int nArea = 0;
         private int[] nPoint;
         private int Intensity;
         private float lonScr;
@@ -760,26 +760,27 @@ namespace renvofen.micaps3
             int it;
             ushort end;
             ushort nLen;
+            ushort nType;
             short nX, nY;
 
             end = (ushort)commbuff.Length;
             it = 0;
             while (it < end)
             {
-                nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
-                if (nLen == 12)
+                nType = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
+                if (nType == 12)
                 {
                     nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
-                    nY = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
-                    PointF p = GetmapPos(nY, nX);
+                    nY = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
+                    PointF p = GetmapPos(nX, nY);
                     PointF[] aPointf = new PointF[3];
                     aPointf[0].X = p.X - 6; aPointf[0].Y = p.Y;
                     aPointf[1].X = p.X; aPointf[1].Y = p.Y + 14;
                     aPointf[2].X = p.X + 6; aPointf[2].Y = p.Y;
                     g.FillPolygon(aBrusthandl, aPointf);
                 }
-                else if (nLen == 15)
+                else if (nType == 15)
                 {
                     nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
@@ -894,16 +895,16 @@ namespace renvofen.micaps3
             short nX, nY;
 
             ushort end;
-            ushort nMeso1;
+            ushort nType;
             short nMesoMax, nMesoType;
 
             end = (ushort)commbuff.Length;
             it = 0;
             while (it < end)
             {
-                nMeso1 = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
+                nType = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
 
-                if (nMeso1 == 19)
+                if (nType == 19)
                 {
                     nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
@@ -942,7 +943,7 @@ namespace renvofen.micaps3
                         g.DrawLine(aPen.Color, bPointf[2].X, bPointf[2].Y, bPointf[0].X, bPointf[0].Y, aPen.Width);
                     }
                 }
-                else if (nMeso1 == 15)
+                else if (nType == 15)
                 {
                     nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                     nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
@@ -974,9 +975,9 @@ namespace renvofen.micaps3
             ushort i;
             int it;
             short nX, nY;
-            ushort nStiDataLen;
+            ushort nSubType;
             ushort nType;
-            ushort hy;
+            ushort nVectorLen;
             ushort nPosLen;
 
             ushort end;
@@ -1042,8 +1043,8 @@ namespace renvofen.micaps3
 
                     for (uint blockEnd = (uint)it + (uint)nLen; it < blockEnd; )
                     {
-                        nStiDataLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
-                        if (nStiDataLen == 2)
+                        nSubType = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
+                        if (nSubType == 2)
                         {
                             nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
 
@@ -1067,14 +1068,14 @@ namespace renvofen.micaps3
                             aPointf[3].X = p.X; aPointf[3].Y = p.Y + 4;
                             g.FillPolygon(aBrusthandl, aPointf);
                         }
-                        else if (nStiDataLen == 25)
+                        else if (nSubType == 25)
                         {
                             it += 8;
                         }
-                        else if (nStiDataLen == 6)
+                        else if (nSubType == 6)
                         {
-                            hy = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
-                            nPosLen = (ushort)(hy / 4);
+                            nVectorLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
+                            nPosLen = (ushort)(nVectorLen / 4);
                             Point[] nPoints = new Point[nPosLen];
                             for (i = 0; i < nPosLen; i++)
                             {
@@ -1098,8 +1099,8 @@ namespace renvofen.micaps3
 
                     for (uint blockEnd = (uint)it + (uint)nLen; it < blockEnd; )
                     {
-                        nStiDataLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
-                        if (nStiDataLen == 2)
+                        nSubType = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
+                        if (nSubType == 2)
                         {
                             nLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
                             nX = (short)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
@@ -1118,14 +1119,14 @@ namespace renvofen.micaps3
                             g.DrawLine(aPen.Color, p.X - 4, p.Y, p.X + 4, p.Y, aPen.Width);
                             g.DrawLine(aPen.Color, p.X, p.Y - 4, p.X, p.Y + 4, aPen.Width);
                         }
-                        else if (nStiDataLen == 25)
+                        else if (nSubType == 25)
                         {
                             it += 8;
                         }
-                        else if (nStiDataLen == 6)
+                        else if (nSubType == 6)
                         {
-                            hy = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
-                            nPosLen = (ushort)(hy / 4);
+                            nVectorLen = (ushort)(commbuff[it] * 256 + commbuff[it + 1]); it += 2;
+                            nPosLen = (ushort)(nVectorLen / 4);
                             Point[] nPoints = new Point[nPosLen];
                             for (i = 0; i < nPosLen; i++)
                             {
@@ -1150,14 +1151,11 @@ namespace renvofen.micaps3
         private bool ReadRasterData(ref byte[] buff)
         {
             ushort i, j, k, n;
-            ushort mm;
             GRAPHICBLOCK gb;
-            int ff, gg, hh;
-            int wLen;
-            short dd;
-            uint b = 0;
-            byte cc, ee, ff256;
-            b = 120;
+            int nReadLen, nLayerLen;
+            short nLayerDiv;
+            uint b = 120;
+            byte nRun, nRunCode, nLevel;
             gb.nGraDiv = (short)(buff[b] * 256 + buff[b + 1]); b += 2;
             gb.nBlockId = (short)(buff[b] * 256 + buff[b + 1]); b += 2;
             gb.nBlockLen = (buff[b] * 256 + buff[b + 1]) * 256 * 256 + buff[b + 2] * 256 + buff[b + 3];
@@ -1165,47 +1163,47 @@ namespace renvofen.micaps3
             gb.nLayerNum = (ushort)(buff[b] * 256 + buff[b + 1]); b += 2;
             if (gb.nBlockId != 1)
                 return false;
-            for (mm = gb.nLayerNum, j = 0; j < mm; j++)
+            for (j = 0; j < gb.nLayerNum; j++)
             {
-                dd = (short)(buff[b] * 256 + buff[b + 1]);
+                nLayerDiv = (short)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                gg = (buff[b] * 256 + buff[b + 1]) * 256 * 256 + buff[b + 2] * 256 + buff[b + 3];
+                nLayerLen = (buff[b] * 256 + buff[b + 1]) * 256 * 256 + buff[b + 2] * 256 + buff[b + 3];
                 b += 4;
-                ff = 0;
+                nReadLen = 0;
                 RASTERPACK rp;
                 rp.nFlag0 = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nFlag1 = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nFlag2 = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nIStart = (short)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nJStart = (short)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nXScale = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nXFraction = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nYScale = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nYFraction = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nRowNum = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nPackFormat = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 if (rp.nFlag0 != 0xba07 && rp.nFlag0 != 0xba0f)
                 {
                     return false;
@@ -1219,33 +1217,30 @@ namespace renvofen.micaps3
                     return false;
                 }
                 griddata = new byte[rp.nRowNum, rp.nRowNum];
-                hh = rp.nRowNum;
-                wLen = hh;
-                while (ff < gg)
+                while (nReadLen < nLayerLen)
                 {
 
-                    short r = 0;
-                    for (i = 0; i < hh; i++)
+                    short nRowBytes = 0;
+                    for (i = 0; i < rp.nRowNum; i++)
                     {
-                        r = (short)(buff[b] * 256 + buff[b + 1]);
+                        nRowBytes = (short)(buff[b] * 256 + buff[b + 1]);
                         b += 2;
-                        ff += 2;
-                        ff256 = 0;
-                        short tt = 0;
-                        for (k = 0; k < r; k++)
+                        nReadLen += 2;
+                        short nCol = 0;
+                        for (k = 0; k < nRowBytes; k++)
                         {
 
-                            ee = buff[b + k];
-                            cc = (byte)(ee / 0x10);
-                            ff256 = (byte)(ee % 0x10);
-                            for (n = 0; n < cc; n++)
+                            nRunCode = buff[b + k];
+                            nRun = (byte)(nRunCode / 0x10);
+                            nLevel = (byte)(nRunCode % 0x10);
+                            for (n = 0; n < nRun; n++)
                             {
-                                griddata[i, tt + n] = ff256;
+                                griddata[i, nCol + n] = nLevel;
                             }
-                            tt += cc;
+                            nCol += nRun;
                         }
-                        b += (ushort)r;
-                        ff += (ushort)r;
+                        b += (ushort)nRowBytes;
+                        nReadLen += (ushort)nRowBytes;
                     }
                 }
             }
@@ -1257,14 +1252,13 @@ namespace renvofen.micaps3
         private bool ReadRadialData(ref byte[] buff)
         {
             ushort i, j, k, n;
-            ushort mm;
             GRAPHICBLOCK gb;
-            int ff, gg, kk;
-            short dd;
-            ushort ann;
-            short aox;
+            int nReadLen, nLayerLen;
+            short nLayerDiv;
+            ushort nHalfWords;
+            short nStartAngle;
             uint b = 120;
-            byte cc, ee, ff256;
+            byte nRun, nRunCode, nLevel;
 
             gb.nGraDiv = (short)(buff[b] * 256 + buff[b + 1]); b += 2;
             gb.nBlockId = (short)(buff[b] * 256 + buff[b + 1]); b += 2;
@@ -1273,37 +1267,36 @@ namespace renvofen.micaps3
             gb.nLayerNum = (ushort)(buff[b] * 256 + buff[b + 1]); b += 2;
             if (gb.nBlockId != 1)
                 return false;
-            for (mm = gb.nLayerNum, j = 0; j < mm; j++)
+            for (j = 0; j < gb.nLayerNum; j++)
             {
-                dd = (short)(buff[b] * 256 + buff[b + 1]);
+                nLayerDiv = (short)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                gg = (buff[b] * 256 + buff[b + 1]) * 256 * 256 + buff[b + 2] * 256 + buff[b + 3];
+                nLayerLen = (buff[b] * 256 + buff[b + 1]) * 256 * 256 + buff[b + 2] * 256 + buff[b + 3];
                 b += 4;
-                ff = 0;
+                nReadLen = 0;
                 RADIALPACK rp;
                 rp.nFlag0 = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nIndexofFirstRange = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nCountofRangeBin = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nIStart = (short)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nJStart = (short)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nScale = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
+                nReadLen += 2;
                 rp.nNumofRadial = (ushort)(buff[b] * 256 + buff[b + 1]);
                 b += 2;
-                ff += 2;
-                kk = rp.nNumofRadial;
-                azarray = new float[kk];
+                nReadLen += 2;
+                azarray = new float[rp.nNumofRadial];
 
                 if (rp.nFlag0 != 0xaf1f)
                 {
@@ -1311,32 +1304,31 @@ namespace renvofen.micaps3
                 }
                 radialdata = new byte[rp.nNumofRadial, rp.nCountofRangeBin];
 
-                while (ff < gg)
+                while (nReadLen < nLayerLen)
                 {
-                    for (n = 0; n < kk; n++)
+                    for (n = 0; n < rp.nNumofRadial; n++)
                     {
-                        ann = (ushort)(buff[b] * 256 + buff[b + 1]); b += 2; ff += 2;
-                        aox = (short)(buff[b] * 256 + buff[b + 1]); b += 2; ff += 2;
-                        azarray[n] = aox / 10.0F;
+                        nHalfWords = (ushort)(buff[b] * 256 + buff[b + 1]); b += 2; nReadLen += 2;
+                        nStartAngle = (short)(buff[b] * 256 + buff[b + 1]); b += 2; nReadLen += 2;
+                        azarray[n] = nStartAngle / 10.0F;
 
                         b += 2;
-                        ff += 2;
-                        short tt = 0;
-                        for (k = 0; k < ann * 2; k++)
+                        nReadLen += 2;
+                        short nBin = 0;
+                        for (k = 0; k < nHalfWords * 2; k++)
                         {
-                            ff256 = 0;
-                            ee = buff[b + k];
+                            nRunCode = buff[b + k];
 
-                            cc = (byte)(ee / 0x10);
-                            ff256 = (byte)(ee % 0x10);
-                            for (i = 0; i < cc; i++)
+                            nRun = (byte)(nRunCode / 0x10);
+                            nLevel = (byte)(nRunCode % 0x10);
+                            for (i = 0; i < nRun; i++)
                             {
-                                radialdata[n, tt + i] = ff256;
+                                radialdata[n, nBin + i] = nLevel;
                             }
-                            tt += cc;
+                            nBin += nRun;
                         }
-                        b += (ushort)(ann * 2);
-                        ff += (ushort)(ann * 2);
+                        b += (ushort)(nHalfWords * 2);
+                        nReadLen += (ushort)(nHalfWords * 2);
                     }
                 }
             }
@@ -1531,7 +1523,7 @@ namespace renvofen.micaps3
             m_left = xscr0 - minX;
             m_top = yscr0 - minY;
 
-            k = 0;
+            nArea = 0;
             int count = 0;
             nPoint = new int[200];
             // Each image column gives at most one point along an outline's upper edge and one along its lower edge.
@@ -1552,8 +1544,8 @@ namespace renvofen.micaps3
                                 {
                                     float x3, y3;
                                     x3 = (float)(lonScr - 0.02); y3 = (float)(latScr + 0.02);
-                                    PT[count, k].ptTemp = new PointF(x3, y3);
-                                    PT[count, k].i = i;
+                                    PT[count, nArea].ptTemp = new PointF(x3, y3);
+                                    PT[count, nArea].i = i;
                                     count++;
                                     flag = false;
                                 }
@@ -1563,17 +1555,17 @@ namespace renvofen.micaps3
                     m_bmp.SetPixel(i, j, m_ClrTable[ss]);
                 }
             }
-            k++;
+            nArea++;
             ushort nLast = 0;
             for (int dd = 0; dd < count - 1; dd++)
             {
-                PT[nPoint[k], k].ptTemp = PT[dd, 0].ptTemp;
-                nPoint[k] += 1;
+                PT[nPoint[nArea], nArea].ptTemp = PT[dd, 0].ptTemp;
+                nPoint[nArea] += 1;
                 if (Math.Abs(PT[dd + 1, 0].ptTemp.X - PT[dd, 0].ptTemp.X) > 0.05)
                 {
                     int istart = PT[dd, 0].i;
                     int iend;
-                    if (k == 1)
+                    if (nArea == 1)
                     {
                         iend = PT[0, 0].i;
                     }
@@ -1581,7 +1573,7 @@ namespace renvofen.micaps3
                     {
                         iend = PT[nLast, 0].i;
                     }
-                    nLast += (ushort)nPoint[k];
+                    nLast += (ushort)nPoint[nArea];
                     for (int ddd = istart; ddd > iend; ddd--)
                     {
                         bool flag = true;
@@ -1596,15 +1588,15 @@ namespace renvofen.micaps3
                                     {
                                         float x4, y4;
                                         x4 = (float)(lonScr - 0.02); y4 = latScr;
-                                        PT[nPoint[k], k].ptTemp = new PointF(x4, y4);
-                                        nPoint[k] += 1;
+                                        PT[nPoint[nArea], nArea].ptTemp = new PointF(x4, y4);
+                                        nPoint[nArea] += 1;
                                         flag = false;
                                     }
                                 }
                             }
                         }
                     }
-                    k++;
+                    nArea++;
                 }
             }
             bmpWidth = m_bmp.Width;
@@ -1985,7 +1977,7 @@ namespace renvofen.micaps3
         public void monitorTimer_tick(object sender, EventArgs e)
         {
             timerOrder += 1;
-            for (int j = 1; j <= k; j++)
+            for (int j = 1; j <= nArea; j++)
             {
                 PointF[] p = new PointF[nPoint[j]];
                 using (Graphics p_Graphic = map.ViewWidget.CreateGraphics())
