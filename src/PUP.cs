@@ -215,8 +215,7 @@ namespace renvofen.micaps3
         public override DateTime getDateTimeFromFilename(string filename, out DateTime basetime, out int fcstminutes)
         {
             DateTime a = DateTime.MinValue;
-            string s = filename;
-            s = s.Substring(s.LastIndexOf(Path.DirectorySeparatorChar) + 1, s.Length - s.LastIndexOf(Path.DirectorySeparatorChar) - 1);
+            string s = filename.Substring(filename.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             basetime = DateTime.MinValue;
             fcstminutes = -1;
             if (s.Length == 12)
@@ -242,25 +241,21 @@ namespace renvofen.micaps3
         }
         public override string getFilenameByTimeInterval(string fullPathFile, int prevOrNext, DateTime specialTime, out double realInterval)
         {
-            string dir = fullPathFile;
-            dir = dir.Substring(0, dir.LastIndexOf(Path.DirectorySeparatorChar));
+            string dir = fullPathFile.Substring(0, fullPathFile.LastIndexOf(Path.DirectorySeparatorChar));
             string[] files = Directory.GetFiles(dir, "*.*");
             Array.Sort(files);
-            DateTime dt0 = DateTime.MinValue;
             DateTime dt2;
             DateTime dt3;
             string filename = "--";
-            int k = 0;
             int fcst;
-            TimeSpan t2, t1;
-            t1 = TimeSpan.MaxValue;
-            double range = t1.TotalMinutes;
+            TimeSpan t2;
+            double range = TimeSpan.MaxValue.TotalMinutes;
             double range2;
 
             for (int i = 0; i < files.Length; i++)
             {
                 dt2 = getDateTimeFromFilename(files[i], out dt3, out fcst);
-                if (dt2 == dt0)
+                if (dt2 == DateTime.MinValue)
                 {
                     continue;
                 }
@@ -273,8 +268,7 @@ namespace renvofen.micaps3
                 if (range > range2)
                 {
                     range = range2;
-                    k = i;
-                    filename = files[k];
+                    filename = files[i];
                 }
 
             }
@@ -367,7 +361,7 @@ namespace renvofen.micaps3
 
         public override string ReadFile(string filename)
         {
-            if (bitmapGL != null) bitmapGL = null;
+            bitmapGL = null;
             projID = map.projType;
             cb_filename = filename;
             cb_fileType = 13;
@@ -420,8 +414,7 @@ namespace renvofen.micaps3
                 #region 读取数据
                 if (m_OutHead.nProCode == 48)
                 {
-                    Bitmap bmpVad;
-                    bmpVad = ReadVwp(ref buffData);
+                    Bitmap bmpVad = ReadVwp(ref buffData);
                     AutoShow f = new AutoShow();
                     f.TopLevel = false;
                     f.Parent = map.ViewWidget;
@@ -1542,9 +1535,7 @@ namespace renvofen.micaps3
                             {
                                 if (IsSuccessive(i, j, lon, lat, range))
                                 {
-                                    float x3, y3;
-                                    x3 = (float)(lonScr - 0.02); y3 = (float)(latScr + 0.02);
-                                    PT[count, nArea].ptTemp = new PointF(x3, y3);
+                                    PT[count, nArea].ptTemp = new PointF((float)(lonScr - 0.02), (float)(latScr + 0.02));
                                     PT[count, nArea].i = i;
                                     count++;
                                     flag = false;
@@ -1586,9 +1577,7 @@ namespace renvofen.micaps3
                                 {
                                     if (IsSuccessive(ddd, jjj, lon, lat, range))
                                     {
-                                        float x4, y4;
-                                        x4 = (float)(lonScr - 0.02); y4 = latScr;
-                                        PT[nPoint[nArea], nArea].ptTemp = new PointF(x4, y4);
+                                        PT[nPoint[nArea], nArea].ptTemp = new PointF((float)(lonScr - 0.02), latScr);
                                         nPoint[nArea] += 1;
                                         flag = false;
                                     }
