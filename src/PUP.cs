@@ -469,10 +469,10 @@ namespace renvofen.micaps3
             int j;
             uint nOffset = 0, nOffsetf;
             short nX, nY;
-            short nItemLen;
-            short nSymId;
-            short nLinkLen, nLinkNum;
-            int nPackId;
+            short nBlockDiv;
+            short nBlockId;
+            short nLayerDiv, nLayerNum;
+            int nLayerLen;
             char[] str;
             short nCol;
             string drawStr;
@@ -485,17 +485,17 @@ namespace renvofen.micaps3
             nOffsetf *= 2;
             if (nOffsetf == 0) return bmp;
             nOffset = nOffsetf;
-            nItemLen = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2;
-            if (nItemLen != -1) return bmp;
-            nSymId = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2;
-            if (nSymId != 1) return bmp;
+            nBlockDiv = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2;
+            if (nBlockDiv != -1) return bmp;
+            nBlockId = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2;
+            if (nBlockId != 1) return bmp;
             nOffset += 4;
-            nLinkNum = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2;
-            nLinkLen = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2;
-            if (nLinkLen != -1) return bmp;
-            nPackId = (buff[nOffset] * 256 + buff[nOffset + 1]) * 256 * 256 + buff[nOffset + 2] * 256 + buff[nOffset + 3]; nOffset += 4;
+            nLayerNum = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2;
+            nLayerDiv = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2;
+            if (nLayerDiv != -1) return bmp;
+            nLayerLen = (buff[nOffset] * 256 + buff[nOffset + 1]) * 256 * 256 + buff[nOffset + 2] * 256 + buff[nOffset + 3]; nOffset += 4;
             wLength = 0;
-            while (wLength < nPackId)
+            while (wLength < nLayerLen)
             {
                 nType = (short)(buff[nOffset] * 256 + buff[nOffset + 1]); nOffset += 2; wLength += 2;
                 if (nType == 10)
@@ -687,7 +687,7 @@ namespace renvofen.micaps3
 
         private bool GetHiBuff(ref byte[] buff)
         {
-            uint fileLen;
+            uint nLayerLen;
             uint nOffset = 0;
             uint nOffsetf;
             GRAPHICBLOCK gb;
@@ -704,18 +704,18 @@ namespace renvofen.micaps3
                 return false;
             ushort nDivider = (ushort)(buff[nOffset] * 256 + buff[nOffset + 1]);
             nOffset += 2;
-            fileLen = (uint)((buff[nOffset] * 256 + buff[nOffset + 1]) * 256 * 256 + buff[nOffset + 2] * 256 + buff[nOffset + 3]);
+            nLayerLen = (uint)((buff[nOffset] * 256 + buff[nOffset + 1]) * 256 * 256 + buff[nOffset + 2] * 256 + buff[nOffset + 3]);
             nOffset += 4;
-            if (fileLen > buff.Length - nOffset) return false;
-            commbuff = new byte[fileLen];
-            Array.Copy(buff, nOffset, commbuff, 0, fileLen);
+            if (nLayerLen > buff.Length - nOffset) return false;
+            commbuff = new byte[nLayerLen];
+            Array.Copy(buff, nOffset, commbuff, 0, nLayerLen);
             if (commbuff == null) return false;
             return true;
         }
 
         private bool GetStiBuff(ref byte[] buff)
         {
-            uint fileLen;
+            uint nLayerLen;
             uint nOffset = 0;
             uint nOffsetf;
             GRAPHICBLOCK gb;
@@ -732,11 +732,11 @@ namespace renvofen.micaps3
                 return false;
             ushort nDivider = (ushort)(buff[nOffset] * 256 + buff[nOffset + 1]);
             nOffset += 2;
-            fileLen = (uint)((buff[nOffset] * 256 + buff[nOffset + 1]) * 256 * 256 + buff[nOffset + 2] * 256 + buff[nOffset + 3]);
+            nLayerLen = (uint)((buff[nOffset] * 256 + buff[nOffset + 1]) * 256 * 256 + buff[nOffset + 2] * 256 + buff[nOffset + 3]);
             nOffset += 4;
-            if (fileLen > buff.Length - nOffset) return false;
-            commbuff = new byte[fileLen];
-            Array.Copy(buff, nOffset, commbuff, 0, fileLen);
+            if (nLayerLen > buff.Length - nOffset) return false;
+            commbuff = new byte[nLayerLen];
+            Array.Copy(buff, nOffset, commbuff, 0, nLayerLen);
             if (commbuff == null) return false;
             return true;
         }
