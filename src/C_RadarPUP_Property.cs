@@ -44,7 +44,7 @@ namespace renvofen.micaps3
         {
             appVersion = "1.0";
 
-            string modualDir = "error";
+            string modualDir;
             // TryGetValue sets modualDir to null when the key is absent; the constructor then
             // returns early, as it does when the dictionary holds the value "error" for this key.
             GlobalRes.DeployModual.TryGetValue("RENVOFEN_MICAPS3_PUPRADAR", out modualDir);
