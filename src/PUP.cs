@@ -2006,10 +2006,10 @@ namespace renvofen.micaps3
                     string dir = cb_filename.Substring(0, cb_filename.LastIndexOf(Path.DirectorySeparatorChar));
                     string[] files = Directory.GetFiles(dir, "*.*");
                     Array.Sort(files);
-                    dir = files[files.Length - 1];
-                    if (dir != cb_filename)
+                    string newest = files[files.Length - 1];
+                    if (newest != cb_filename)
                     {
-                        ReadFile(dir);
+                        ReadFile(newest);
                         GlobalRes.currentGraphics.Refresh();
                         if (DataChanged == null)
                         {
